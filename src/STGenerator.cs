@@ -10,13 +10,13 @@ namespace STGenerator
     {
         public static bool IsDaab, IsTable, IsBuild;
         public static string Name;
-        static string[] Lines;
+        static string[][] Lines;
 
         public static void ReadConfiguration(string filename)
         {
             Name = Path.GetFileNameWithoutExtension(filename);
-            Lines = File.ReadAllLines(filename);
-            string[] steps = Lines.Select(l => l.Split(' ')).FirstOrDefault(w => w[0] == "Generate") ?? new string[0];
+            Lines = File.ReadAllLines(filename).Select(l => l.Split(' ')).ToArray();
+            string[] steps = Lines.FirstOrDefault(w => w[0] == "Generate") ?? new string[0];
             IsDaab = steps.Contains("Daab");
             IsTable = steps.Contains("Table");
             IsBuild = steps.Contains("Build");
@@ -25,7 +25,7 @@ namespace STGenerator
         // Code made from each line of the kind given, from its name and its Name:type[:length] words.
         internal static string Each(string kind, Func<string, string[][], string> code)
         {
-            return string.Concat(from l in Lines let w = l.Split(' ') where w[0] == kind
+            return string.Concat(from w in Lines where w[0] == kind
                                  select code(w[1], w.Skip(2).Select(p => p.Split(':')).ToArray()));
         }
 
